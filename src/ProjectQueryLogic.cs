@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.Extensions;
 using Melmedex.Study.Core;
 
 namespace Melmedex.Study.Tasks.Logic.Queries

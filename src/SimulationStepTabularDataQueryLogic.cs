@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.Extensions;
 using Melmedex.Core.DataSpecs;
 using Melmedex.Core.Expressions;
 using Melmedex.Core.Units;

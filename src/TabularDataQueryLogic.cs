@@ -1,6 +1,5 @@
 using Melmedex.Study.Core.Common;
 using Melmedex.Study.Core.Common.Post;
-using Melmedex.Study.Core.Common.Structural;
 using Melmedex.Study.Core.Helpers;
 using Melmedex.Study.Core.Interfaces;
 using Melmedex.Study.Core.Objects;

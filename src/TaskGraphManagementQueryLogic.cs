@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
-using Melmedex.Core.DataModel.ProjectSchematic;
 using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Study.Core;
 using Melmedex.Study.Core.ExtensionMethods;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
-using Melmedex.Core.DataModel.ProjectSchematic;
 
 namespace Melmedex.Study.Tasks.Logic.Queries
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.ProjectSchematic;
 using Melmedex.Study.Core;
 using Melmedex.Study.Core.ExtensionMethods;
 using Melmedex.Study.Tasks.Groups;

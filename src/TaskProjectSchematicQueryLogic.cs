@@ -165,7 +165,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         /// </summary>
         /// <param name="task">The task.</param>
         /// <returns>The ProjectSchematic component DataReference.</returns>
-        public DataReference GetComponentForTask(Core.Common.Task task)
+        public DataReference GetComponentForTask(Task task)
         {
             return
                 _projectSchematicQueryAdapter.GetComponentsForContainer(task.Container.ContainerReference)
@@ -259,7 +259,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         /// </summary>
         /// <param name="task">The task.</param>
         /// <returns>The component DataReference.</returns>
-        public static DataReference GetComponentReferenceForTask(Core.Common.Task task)
+        public static DataReference GetComponentReferenceForTask(Task task)
         {
             // Each static helper creates a new instance, so each call resolves the adapter again.
             return new TaskProjectSchematicQueryLogic().GetComponentForTask(task);
@@ -290,7 +290,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         /// </summary>
         /// <param name="task">The task.</param>
         /// <returns>The boolean result.</returns>
-        public static bool AnyUpstreamComponentRequiresModifications(Core.Common.Task task)
+        public static bool AnyUpstreamComponentRequiresModifications(Task task)
         {
             // This is a depth-first search. It returns true at the first predecessor found needing
             // an update, checking each predecessor before its own ancestors. A task reached
@@ -303,7 +303,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                     return true;
                 }
                 // A predecessor only leads to recursion when it does not itself need an update.
-                if (AnyUpstreamComponentRequiresModifications(predecessor.Bind<Core.Common.Task>()))
+                if (AnyUpstreamComponentRequiresModifications(predecessor.Bind<Task>()))
                 {
                     return true;
                 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Study.Common.Pattern;
 using Melmedex.Study.Core;
 using Melmedex.Study.Core.Common;
 using Melmedex.Study.Core.Common.Geometry;
@@ -304,7 +303,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 			}
 		}
 
-		public static IEnumerable<UserObject> GetOutputObjectsForTaskMatchingGivenType(Task task, string typeString)
+		public static IEnumerable<UserObject> GetOutputObjectsForTaskMatchingGivenType(this Task task, string typeString)
 		{
 			var taskOutput = task.Container.GetDataObjectsByType<TaskOutput>().FirstOrDefault();
 			if (taskOutput == null)
@@ -358,7 +357,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 			return GetWorstValidationState(taskAnchor);
 		}
 
-		public static ValidationState GetValidationState(Task task)
+		public static ValidationState GetValidationState(this Task task)
 		{
 			return GetWorstValidationState(task.Anchor);
 		}
@@ -407,7 +406,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 			return GetWorstGeneratedDataState(taskAnchor);
 		}
 
-		public static GeneratedDataState GetGeneratedDataState(Task task)
+		public static GeneratedDataState GetGeneratedDataState(this Task task)
 		{
 			return GetWorstGeneratedDataState(task.Anchor);
 		}

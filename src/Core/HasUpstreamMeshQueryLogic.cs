@@ -1,11 +1,9 @@
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.ExtensionMethods;
 using Melmedex.Study.Core.Interfaces;
 using Melmedex.Study.Core.Objects;
 using Melmedex.Study.Tasks;
 using Melmedex.Study.Tasks.Logic.Queries;
-using Melmedex.Study.Tasks.ValidationJob;
 using Melmedex.Study.Tasks.ValidationJob.Queries;
 using Melmedex.Study.Tasks.Logic.Queries.Core;
 using System;
