@@ -1,4 +1,5 @@
 using System.Linq;
+using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
 using Melmedex.Study.Core;
@@ -47,5 +48,9 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         public static UserObject Child(UserObject parent, string type, string kind = null) => parent.AddChild(new UserObject(type) { Kind = kind });
 
         public static DataReference Ref(DataObject dataObject) => dataObject.GetDataReference();
+
+        public static DataReference[] Refs(params DataObject[] dataObjects) => dataObjects.Select(Ref).ToArray();
+
+        public static IQueryContext Ctx => CurrentContext.AsQueryContext;
     }
 }
