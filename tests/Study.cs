@@ -20,6 +20,21 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
     {
         public readonly DataObjectContainer Sim = DataContainerHelper.NewProject();
 
+        static Study()
+        {
+            foreach (var type in new[] { "Geometry", "Meshing", "Structural" })
+            {
+                TaskRepository.Instance.Register(new TaskMetadata
+                {
+                    TaskMetadataIdentifier = type,
+                    LongDisplayName = type + " Task",
+                    AnchorObjectType = type + "Anchor",
+                    GetInputModelMethod = task => GetIExecutionScopeQueryLogic.GetInputModel(Anchor(task))?.GetDataReference(),
+                    GetInputMeshMethod = task => GetIExecutionScopeQueryLogic.GetInputMesh(Anchor(task))?.GetDataReference(),
+                });
+            }
+        }
+
         /// <summary>A task in its own container, with an anchor, an empty output and one predecessor group.</summary>
         public Task AddTask(string type, params Task[] predecessors)
         {
