@@ -31,9 +31,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         [Fact]
         public void Job22_ComponentStateAndUpstreamModifications()
         {
-            var geometry = _study.AddTask("Geometry");
-            var meshing = _study.AddTask("Meshing", geometry);
-            var structural = _study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = _study.AddChain();
 
             Assert.Equal(State.UpToDate, TaskProjectSchematicQueryLogic.GetComponentStateForTask(structural.Container).State);
             Assert.False(TaskProjectSchematicQueryLogic.AnyUpstreamComponentRequiresModifications(structural));
@@ -92,9 +90,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         [Fact]
         public void Job25_UpstreamInterruptedTasks()
         {
-            var geometry = _study.AddTask("Geometry");
-            var meshing = _study.AddTask("Meshing", geometry);
-            var structural = _study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = _study.AddChain();
             var system = AddSystem("Study");
             var geometryComponent = AddComponent(system, geometry);
             var meshingComponent = AddComponent(system, meshing, geometryComponent);

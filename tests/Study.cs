@@ -48,6 +48,14 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
             return task;
         }
 
+        /// <summary>Geometry, then Meshing after it, then Structural after that.</summary>
+        public (Task Geometry, Task Meshing, Task Structural) AddChain()
+        {
+            var geometry = AddTask("Geometry");
+            var meshing = AddTask("Meshing", geometry);
+            return (geometry, meshing, AddTask("Structural", meshing));
+        }
+
         public TaskGroup AddGroup(params Task[] tasks)
         {
             var group = Sim.Add(new TaskGroup());

@@ -67,8 +67,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         [Fact]
         public void ImmediatePredecessorOfATypeLooksOnlyAtDirectPredecessors()
         {
-            var geometry = _study.AddTask("Geometry");
-            var structural = _study.AddTask("Structural", _study.AddTask("Meshing", geometry));
+            var (geometry, _, structural) = _study.AddChain();
             var load = Child(Anchor(structural), "Force");
 
             Assert.Null(GetIExecutionScopeQueryLogic.GetImmediatePredecessorTaskMatchingTaskType("Geometry", load));

@@ -59,9 +59,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         public void Job03_LeafTasksAndGroups()
         {
             var study = new Study();
-            var geometry = study.AddTask("Geometry");
-            var meshing = study.AddTask("Meshing", geometry);
-            var structural = study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = study.AddChain();
             var modal = study.AddTask("Modal", meshing);
             var group = study.AddGroup(geometry, meshing);
             var leafGroup = study.AddGroup(modal);
@@ -95,9 +93,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         public void Job05_SimulationProcesses()
         {
             var study = new Study();
-            var geometry = study.AddTask("Geometry");
-            var meshing = study.AddTask("Meshing", geometry);
-            var structural = study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = study.AddChain();
             var modal = study.AddTask("Modal", meshing);
             var group = study.AddGroup(geometry, meshing);
 
@@ -112,9 +108,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         public void Job06_PredecessorsCollapseGroupedTasks()
         {
             var study = new Study();
-            var geometry = study.AddTask("Geometry");
-            var meshing = study.AddTask("Meshing", geometry);
-            var structural = study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = study.AddChain();
             var group = study.AddGroup(geometry, meshing);
 
             Assert.Equal(Refs(group), TaskGraphManagementQueryLogic.GetPredecessorsOfTaskOrTaskGroup(Ref(structural)));
@@ -127,9 +121,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         public void GroupPredecessorsComeFromOutsideTheGroup()
         {
             var study = new Study();
-            var geometry = study.AddTask("Geometry");
-            var meshing = study.AddTask("Meshing", geometry);
-            var structural = study.AddTask("Structural", meshing);
+            var (geometry, meshing, structural) = study.AddChain();
             var group = study.AddGroup(meshing, structural);
 
             Assert.Equal(Refs(geometry), TaskGraphManagementQueryLogic.GetPredecessorsOfTaskOrTaskGroup(Ref(group)));
