@@ -179,11 +179,6 @@ namespace Melmedex.Core.Units
             return UserUnits[quantityName];
         }
 
-        public static void SetUserUnitForQuantity(string quantityName, string unit)
-        {
-            UserUnits[quantityName] = unit;
-        }
-
         public static IEnumerable<string> GetQuantityNamesForUnit(string unit)
         {
             return Units.Where(entry => entry.Key == unit).Select(entry => entry.Value.Quantity);
