@@ -255,12 +255,15 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                         objectsFound.AddRange(objectsFromPredecesorTask);
                     }
 
-                    // Recursion goes depth first into every predecessor of the group, even one
-                    // that gave results itself, so its ancestors' objects are also collected.
-                    RecurseThroughTasksToGetObjects(objectsFound,
-                                                    typeStringOfObjectToFind,
-                                                    predecessor,
-                                                    getAllObjects, ignoreConnectionPriority);
+                    // Recursion goes depth first into a predecessor that gave no results itself, or
+                    // into every predecessor when connection priority is ignored.
+                    if (ignoreConnectionPriority || !objectsFromPredecesorTask.Any())
+                    {
+                        RecurseThroughTasksToGetObjects(objectsFound,
+                                                        typeStringOfObjectToFind,
+                                                        predecessor,
+                                                        getAllObjects, ignoreConnectionPriority);
+                    }
                 }
  
                 // Connection priority works per group: once any objects have been found (including

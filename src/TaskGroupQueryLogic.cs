@@ -14,6 +14,10 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         internal static void MoveTaskToTaskGroup(Task task, TaskGroup newTaskGroup)
         {
             TaskGroup oldTaskGroup = GetTaskGroupForTask(task);
+            if (oldTaskGroup == newTaskGroup)
+            {
+                return;
+            }
 
             // The task is added to the new group before it is removed from the old one. An old
             // group left empty is deleted under a write lock on its container.

@@ -37,7 +37,9 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         [Fact]
         public void ConnectionPriorityStopsAtTheFirstGroupThatYields()
         {
-            var first = _study.AddTask("Meshing");
+            var ancestor = _study.AddTask("Meshing");
+            var ancestorMesh = Output(ancestor).Add(new Mesh());
+            var first = _study.AddTask("Meshing", ancestor);
             var firstMesh = Output(first).Add(new Mesh());
             var second = _study.AddTask("Meshing");
             var secondMesh = Output(second).Add(new Mesh());
@@ -48,7 +50,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
             var outside = _study.Sim.Add(new UserObject("Material"));
 
             Assert.Equal(new[] { firstMesh, globalMesh }, GetIExecutionScopeQueryLogic.GetObjects("Mesh", load));
-            Assert.Equal(new[] { firstMesh, secondMesh, globalMesh }, GetIExecutionScopeQueryLogic.GetObjects("Mesh", load, ignoreConnectionPriority: true));
+            Assert.Equal(new[] { firstMesh, ancestorMesh, secondMesh, globalMesh }, GetIExecutionScopeQueryLogic.GetObjects("Mesh", load, ignoreConnectionPriority: true));
             Assert.Empty(GetIExecutionScopeQueryLogic.GetObjects("Mesh", outside));
             Assert.Null(GetIExecutionScopeQueryLogic.GetInputMesh(outside));
         }

@@ -216,6 +216,11 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
             Assert.False(Ref(oldGroup).IsAlive);
             Assert.Equal(new[] { newGroup }, ProjectQueryLogic.GetAllTaskGroupsInProject());
             Assert.Equal(new[] { geometry }, TaskGroupQueryLogic.FindPredecessorsToTaskGroup(newGroup));
+
+            var structural = study.AddTask("Structural", meshing);
+            newGroup.Add(structural);
+            TaskGroupQueryLogic.MoveTaskToTaskGroup(meshing, newGroup);
+            Assert.Equal(new[] { meshing, structural }, newGroup.GetTasks());
         }
     }
 }
