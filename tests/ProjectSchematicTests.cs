@@ -29,7 +29,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job22_ComponentStateAndUpstreamModifications()
+        public void ComponentStateAndUpstreamModifications()
         {
             var (geometry, meshing, structural) = _study.AddChain();
 
@@ -56,7 +56,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job23_ComponentOfTaskAndTaskOfComponent()
+        public void ComponentOfTaskAndTaskOfComponent()
         {
             var geometry = _study.AddTask("Geometry");
             var system = AddSystem("Study");
@@ -70,7 +70,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job24_DownstreamExternalComponents()
+        public void DownstreamExternalComponents()
         {
             var geometry = _study.AddTask("Geometry");
             var meshing = _study.AddTask("Meshing", geometry);
@@ -88,7 +88,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job25_UpstreamInterruptedTasks()
+        public void UpstreamInterruptedTasks()
         {
             var (geometry, meshing, structural) = _study.AddChain();
             var system = AddSystem("Study");

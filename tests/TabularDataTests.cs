@@ -28,7 +28,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
             string.Join(" ", table.Columns[column].Data.Select(q => q == null ? "-" : $"{q.Value}{q.Unit}"));
 
         [Fact]
-        public void Job20_TabularDataFromPostProviderOrSolverProxy()
+        public void TabularDataFromPostProviderOrSolverProxy()
         {
             var post = new PostProvider();
             var proxy = new SolverProxy();
@@ -76,7 +76,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job21_StepFactoredTable()
+        public void StepFactoredTable()
         {
             var load = FactoredLoad(new Quantity(10, "N"), out var scope);
             AddStep(scope, load, 0.5);

@@ -18,7 +18,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         private readonly Study _study = new Study();
 
         [Fact]
-        public void Job10_ExecutionScope()
+        public void ExecutionScope()
         {
             var geometry = _study.AddTask("Geometry");
             var model = Output(geometry).Add(new Model());
@@ -78,7 +78,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job11_InputAndOutputModelAndMesh()
+        public void InputAndOutputModelAndMesh()
         {
             var geometry = _study.AddTask("Geometry");
             var model = Output(geometry).Add(new Model());
@@ -95,7 +95,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job12_SettingsAndIndependentItems()
+        public void SettingsAndIndependentItems()
         {
             var structural = _study.AddTask("Structural");
             structural.PropertyTypes.AddRange(new[] { "Force", "Coordinate" });
@@ -133,7 +133,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job13_EngineeringData()
+        public void EngineeringData()
         {
             var steel = _study.Sim.Add(new UserObject("Material") { Kind = "EngineeringDatum" });
             var aluminium = _study.Sim.Add(new UserObject("Material") { Kind = "EngineeringDatum" });
@@ -146,7 +146,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job14_OutputsAndAnchorObjects()
+        public void OutputsAndAnchorObjects()
         {
             var meshing = _study.AddTask("Meshing");
             var mesh = Output(meshing).Add(new Mesh());
@@ -166,7 +166,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job15_WorstValidationAndGeneratedDataState()
+        public void WorstValidationAndGeneratedDataState()
         {
             var structural = _study.AddTask("Structural");
             Anchor(structural).GetState().ValidationState = ValidationState.Obsolete;
@@ -183,7 +183,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job16_CanDuplicateTaskFollowsTheOperationValidator()
+        public void CanDuplicateTaskFollowsTheOperationValidator()
         {
             NonExtensibleOperationValidator.DisableOperationForType(NonExtensibleRequiredDynamicCommand.DuplicateTaskCommandName, "SingletonAnchor");
 
@@ -202,7 +202,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job17_TopologyProtectionReferences()
+        public void TopologyProtectionReferences()
         {
             var geometry = _study.AddTask("Geometry");
             var body = Output(geometry).Add(new Model()).AddChild(new UserObject("Body"));
@@ -220,7 +220,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job18_TaskKinds()
+        public void TaskKinds()
         {
             Assert.Equal("Meshing Task", TaskRepositoryQueryLogic.GetLongDisplayNameForTaskMetadataIdentifier("Meshing"));
             Assert.Equal(new[] { "GeometryAnchor", "MeshingAnchor", "StructuralAnchor" }, TaskRepositoryQueryLogic.GetAllAnchorObjectTypeNames());
@@ -229,7 +229,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job19_JournalVariableNames()
+        public void JournalVariableNames()
         {
             Assert.Equal("pumpHousingComponent", JournalVariableNameLogic.BuildJournalResultVariableNameForTaskComponent("Pump Housing"));
             Assert.Equal("pumpHousingGroup", JournalVariableNameLogic.BuildJournalResultVariableNameForTaskGroup("  Pump Housing "));

@@ -10,7 +10,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
     public class TaskGraphTests
     {
         [Fact]
-        public void Job01_TaskContainingAnObject()
+        public void TaskContainingAnObject()
         {
             var study = new Study();
             var task = study.AddTask("Structural");
@@ -37,7 +37,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job02_ListingTasksGroupsAndRoots()
+        public void ListingTasksGroupsAndRoots()
         {
             var study = new Study();
             var geometry = study.AddTask("Geometry");
@@ -56,7 +56,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job03_LeafTasksAndGroups()
+        public void LeafTasksAndGroups()
         {
             var study = new Study();
             var (geometry, meshing, structural) = study.AddChain();
@@ -72,7 +72,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job04_SuccessorsAndDownstream()
+        public void SuccessorsAndDownstream()
         {
             var study = new Study();
             var geometry = study.AddTask("Geometry");
@@ -90,7 +90,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job05_SimulationProcesses()
+        public void SimulationProcesses()
         {
             var study = new Study();
             var (geometry, meshing, structural) = study.AddChain();
@@ -105,7 +105,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job06_PredecessorsCollapseGroupedTasks()
+        public void PredecessorsCollapseGroupedTasks()
         {
             var study = new Study();
             var (geometry, meshing, structural) = study.AddChain();
@@ -150,7 +150,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job07_VisitorTraversal()
+        public void VisitorTraversal()
         {
             var study = new Study();
             var geometry = study.AddTask("Geometry");
@@ -185,7 +185,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job08_UpstreamMesh()
+        public void UpstreamMesh()
         {
             var study = new Study();
             var meshModeling = study.AddTask("Mesh Modeling");
@@ -201,7 +201,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries.Tests
         }
 
         [Fact]
-        public void Job09_TaskGroups()
+        public void TaskGroups()
         {
             var study = new Study();
             var geometry = study.AddTask("Geometry");
