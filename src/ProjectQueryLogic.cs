@@ -77,15 +77,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         /// in the project's root component in no particular order.</returns>
         public static IEnumerable<DataReference> GetAllLeafTasksInProject(IQueryContext context)
         {
-            var allTaskReferences = GetAllTaskReferencesInProject(context);
-            IList<DataReference> taskReferences;
-            // Avoids copying when the sequence is already a list; FindLeafTasks copies it again
-            // anyway.
-            if ((allTaskReferences is IList<DataReference>))
-                taskReferences = (IList<DataReference>)allTaskReferences;
-            else
-                taskReferences = allTaskReferences.ToList();
-            return FindLeafTasks(context, taskReferences);
+            return FindLeafTasks(context, GetAllTaskReferencesInProject(context));
         }
 
         /// <summary>
@@ -262,7 +254,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
             var taskReferencesList = taskReferences.ToList();
             foreach (var possibleLeafReference in taskReferencesList)
             {
-                var isLeaf = false;
+                var isUsedAsPredecessor = false;
                 foreach (var otherReference in taskReferencesList)
                 {
                     if (otherReference != possibleLeafReference)
@@ -272,15 +264,14 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                         {
                             otherTask = context.Project.Bind<Task>(otherReference);
                         }
-                        // isLeaf is true when some other task lists this one as a predecessor, so
-                        // the name reads inverted: a reference is added as a leaf only when isLeaf
-                        // stays false. The check is quadratic in task count.
-                        isLeaf = otherTask.Predecessors.Any(opRef => opRef == possibleLeafReference);
-                        if (isLeaf)
+                        // A reference is added as a leaf only when no other task lists it as a
+                        // predecessor. The check is quadratic in task count.
+                        isUsedAsPredecessor = otherTask.Predecessors.Any(predecessorReference => predecessorReference == possibleLeafReference);
+                        if (isUsedAsPredecessor)
                             break;
                     }
                 }
-                if (!isLeaf)
+                if (!isUsedAsPredecessor)
                     leafTaskReferences.Add(possibleLeafReference);
             }
             return leafTaskReferences;
@@ -297,7 +288,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
             var taskReferencesList = taskOrTaskGroupReferences.ToList();
             foreach (var possibleLeafReference in taskReferencesList)
             {
-                var isLeaf = false;
+                var isUsedAsPredecessor = false;
                 foreach (var otherReference in taskReferencesList)
                 {
                     if (otherReference != possibleLeafReference)
@@ -308,16 +299,16 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                             // of another entry, not only the group reference itself.
                             if (predecessorReference == possibleLeafReference || IsTaskInTaskGroup(predecessorReference, possibleLeafReference))
                             {
-                                isLeaf = true;
+                                isUsedAsPredecessor = true;
                                 break;
                             }
                         }
 
-                        if (isLeaf)
+                        if (isUsedAsPredecessor)
                             break;
                     }
                 }
-                if (!isLeaf)
+                if (!isUsedAsPredecessor)
                     leafTaskReferences.Add(possibleLeafReference);
             }
             return leafTaskReferences;
