@@ -167,11 +167,11 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 						anchor
 					};
 
-				foreach (var dr in allObjectsAssociatedWithAnchor)
+				foreach (var associatedObject in allObjectsAssociatedWithAnchor)
 				{
 					// The same external setting is added once for each associated object that
 					// references it, so the result can hold duplicates.
-					simulationSettings.AddRange(dr.ObjectReferenceManager.GetUserObjectsReferenced().Where(referencedObject
+					simulationSettings.AddRange(associatedObject.ObjectReferenceManager.GetUserObjectsReferenced().Where(referencedObject
 						=> TypeCategoryManager.IsKind(referencedObject, "SimulationSetting")
 							//referenced object shouldn't be one of the UserObjects that is associated with the anchor object itself
 							&& !allObjectsAssociatedWithAnchor.Contains(referencedObject)
@@ -200,9 +200,9 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 						anchor
 					};
 
-				foreach (var dr in allObjectsAssociatedWithAnchor)
+				foreach (var associatedObject in allObjectsAssociatedWithAnchor)
 				{
-					independentItems.AddRange(dr.ObjectReferenceManager.GetUserObjectsReferenced().Where(referencedObject
+					independentItems.AddRange(associatedObject.ObjectReferenceManager.GetUserObjectsReferenced().Where(referencedObject
 						=> TypeCategoryManager.IsKind(referencedObject, "IndependentUntilReferenced")
 							//referenced object shouldn't be one of the UserObjects that is associated with the anchor object itself
 							&& !allObjectsAssociatedWithAnchor.Contains(referencedObject)
@@ -564,29 +564,29 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 		{
 			var anchorObject = task.Anchor.Bind<UserObject>();
 			var drlist = new List<DataReference>();
-			var inputTask = TaskModelMeshQueryLogic.GetInputModelForTask(task);
+			var inputModelReference = TaskModelMeshQueryLogic.GetInputModelForTask(task);
 			// A task with no input model has no protected controls to report, so an empty list is
 			// returned.
-			if (inputTask == null)
+			if (inputModelReference == null)
 			{
 				return drlist;
 			}
-			var inputModel = inputTask.Bind<Model>();
-			var itList = ProtectedTopologyRepository.Instance.Items;
-			foreach (var it in itList)
+			var inputModel = inputModelReference.Bind<Model>();
+			var providers = ProtectedTopologyRepository.Instance.Items;
+			foreach (var provider in providers)
 			{
-				if ( it.CanProvideProtectedTopology(anchorObject))
+				if ( provider.CanProvideProtectedTopology(anchorObject))
 				{
-					var uoList = it.GetProtectedControls(anchorObject);
+					var uoList = provider.GetProtectedControls(anchorObject);
 					foreach (var uo in uoList)
 					{
 						if ( uo is ILocationClient loc)
 						{
-							var locset = loc.GetLocationSets();
+							var locationSets = loc.GetLocationSets();
 							// A control is counted as soon as any one of its location sets yields
 							// at least one reference into the input model. Controls that are not
 							// ILocationClient are never included.
-							if (locset.Any(locset1 => locset1.GetReferences(inputModel, RecursionLevel.Item, true).Any()))
+							if (locationSets.Any(locationSet => locationSet.GetReferences(inputModel, RecursionLevel.Item, true).Any()))
 							{
 								drlist.Add(uo.GetDataReference());
 							}
