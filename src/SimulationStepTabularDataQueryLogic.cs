@@ -69,7 +69,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
             }
             // The property's spec must carry a GUI-information attribute that allows factoring; if
             // that attribute is absent, the answer is false.
-            var factorable_attribute = (ExtensionGuiInformationAttribute) dataSpec.GetExtensionAttributes<SpecExtensionAttribute>().FirstOrDefault(extensionSpec => extensionSpec is ExtensionGuiInformationAttribute);
+            var factorable_attribute = dataSpec.GetExtensionAttributes<SpecExtensionAttribute>().OfType<ExtensionGuiInformationAttribute>().FirstOrDefault();
             return factorable_attribute != null && factorable_attribute.AllowFactoring;
         }
 
@@ -137,15 +137,15 @@ namespace Melmedex.Study.Tasks.Logic.Queries
             var col1 = new List<Quantity>();
             var col2 = new List<Quantity>();
 
-            var t = 0;
-            Quantity locked_force_proprty = null;
+            var stepNumber = 0;
+            Quantity lockedValue = null;
             foreach (var step in solutionSteps)
             {
                 // Plot Value
                 table.AddRow();
                 // The first row of each step carries only the step number and a null value, which
                 // acts as a gap between steps' segments.
-                col1.Add(new Quantity(++t, ""));
+                col1.Add(new Quantity(++stepNumber, ""));
                 col2.Add(null);
 
                 // factored
@@ -162,29 +162,29 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                         table.AddRow();
                         // Each active step adds a point at 0 then at the step value, both with the
                         // same step number, so the plot rises vertically within a step. Example:
-                        // value 10 N, factor 0.5 gives rows (t, 0 N) then (t, 5 N).
-                        col1.Add(new Quantity(t, ""));
+                        // value 10 N, factor 0.5 gives rows (step, 0 N) then (step, 5 N).
+                        col1.Add(new Quantity(stepNumber, ""));
 
                         // Data2
                         col2.Add(new Quantity(0.0, property_expression.Unit));
 
-                        if (lockedInStep && locked_force_proprty == null)
+                        if (lockedInStep && lockedValue == null)
                         {
-                            locked_force_proprty = new Quantity(0.0, property_expression.Unit);
+                            lockedValue = new Quantity(0.0, property_expression.Unit);
                         }
 
                         var factorForStep = step.GetFactorForStep(userObject);
 
                         // Continue to the next simulation step if property is factorable or else plot the same value (for example - unlocked nodal force)
-                        Quantity data = lockedInStep? locked_force_proprty : new Quantity(property_expression.Value, property_expression.Unit) * new Quantity(factorForStep, "");
+                        Quantity data = lockedInStep? lockedValue : new Quantity(property_expression.Value, property_expression.Unit) * new Quantity(factorForStep, "");
 
                         table.AddRow();
-                        col1.Add(new Quantity(t, ""));
+                        col1.Add(new Quantity(stepNumber, ""));
 
                         // Data2
                         col2.Add(data);
                         // Remembers this step's value so a later locked step can repeat it.
-                        locked_force_proprty = data;
+                        lockedValue = data;
                     }
                 }
             }
