@@ -30,8 +30,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
             // An evaluatable object with a post provider is answered by that provider alone; the
             // solver proxy is a fallback only.
             var post_provider = userObject.GetExecutionScope().GetPostProvider();
-            var evaluatable_userobject = userObject as IEvaluatable;
-            if (post_provider != null && evaluatable_userobject != null)
+            if (post_provider != null && userObject is IEvaluatable)
             {
                 return post_provider.CanProvideTabularDataForProperty(userObject, memberPath);
             }
@@ -50,8 +49,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
         public static Table GetTabularDataTable(UserObject userObject, string memberPath)
         {
             var post_provider = userObject.GetExecutionScope().GetPostProvider();
-            var evaluatable_userobject = userObject as IEvaluatable;
-            if (post_provider != null && evaluatable_userobject != null)
+            if (post_provider != null && userObject is IEvaluatable)
             {
                 // If the provider does not return a Table, null is passed to the unit conversion.
                 return TableHelper.SetQuantitiesToUserUnits(post_provider.GetTabularDataDomainForProperty(userObject, memberPath) as Table);
@@ -63,7 +61,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                 // summary states.
                 return new Table();
             }
-            return TableHelper.SetQuantitiesToUserUnits((solverProxy.GetTabularDataDomainForProperty(userObject, memberPath) as Table));
+            return TableHelper.SetQuantitiesToUserUnits(solverProxy.GetTabularDataDomainForProperty(userObject, memberPath) as Table);
         }
 
         #endregion
