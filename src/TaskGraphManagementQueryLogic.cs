@@ -47,7 +47,7 @@ namespace Melmedex.Study.Tasks.Logic.Queries
                 }
                 // A task is added once for each time the selected task appears in its predecessor
                 // list, so a duplicated predecessor entry gives a duplicated successor.
-                retval.AddRange(task.Predecessors.Where(predecessor => predecessor == selectedTask).Select(predcessor => taskReference));
+                retval.AddRange(task.Predecessors.Where(predecessor => predecessor == selectedTask).Select(predecessor => taskReference));
             }
             return retval;
         }
@@ -88,14 +88,11 @@ namespace Melmedex.Study.Tasks.Logic.Queries
 
         public static IEnumerable<DataReference> GetFullSimulationProcessGraph(DataReference leafTask)
         {
-            Task leafTaskBinding;
             // Only a reference that binds as a task is walked; anything else, such as a task
             // group, gives an empty result.
-            bool found = leafTask.TryBind(out leafTaskBinding);
-            if (!found)
+            if (!leafTask.TryBind(out Task _))
             {
-                List<DataReference> emptyList = new List<DataReference>();
-                return emptyList;
+                return new List<DataReference>();
             }
             return WalkTaskChainBackwards(leafTask);
         }
