@@ -1,5 +1,4 @@
 using Melmedex.Core.Locale;
-using Melmedex.Study.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.Commands;

@@ -1,5 +1,4 @@
 using Melmedex.Study.Core.Objects;
-using System.Threading.Tasks;
 
 namespace Melmedex.Study.Tasks.Logic.Queries
 {
